@@ -16,9 +16,9 @@ namespace ChromeDriverUpdater {
 
             // ミューテックスチェック
             var mutexName = "_ChromeDriverUpdaterMutex_";
-            bool result;
-            var mutex = new Mutex(true, mutexName, out result);
-            if (!result) {
+            bool createdNew;
+            var mutex = new Mutex(true, mutexName, out createdNew);
+            if (!createdNew) {
                 fomMessageDlg.Show("すでに起動しています。", MessageBoxIcon.Information);
                 mutex.Close();
                 return;
